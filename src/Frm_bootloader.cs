@@ -177,7 +177,7 @@ namespace FenbeRel
             a = (string)Registry.GetValue(USER_ROOT, "FileName", null);
             if (a == null)
             {
-                Registry.SetValue(USER_ROOT, "AppFileName", "hexfile.hex");
+                Registry.SetValue(USER_ROOT, "FileName", "hexfile.hex");
             }
             else
             {
