@@ -228,6 +228,7 @@ namespace FenbeRel
             // tmrTimeout
             // 
             this.tmrTimeout.Interval = 5000;
+            this.tmrTimeout.Tick += new System.EventHandler(this.tmrTimeout_Tick);
             // 
             // PICT_Title
             // 

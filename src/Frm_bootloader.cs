@@ -607,13 +607,13 @@ namespace FenbeRel
                         }
                     }
 
-                    // A pending timeout counts as one try. The line is not resent here and the
-                    // state stays WAIT_LINE. The message shows the count before the increment.
+                    // A pending timeout counts as one try and resends the same line.
                     if (TimerExpiredFlag == true)
                     {
                         TimerExpiredFlag = false;
-                        lblStatus.Text = "Line send timeout. Sending again, try #" + numTries.ToString();
                         numTries = numTries + 1;
+                        lblStatus.Text = "Line send timeout. Sending again, try #" + numTries.ToString();
+                        TXState = DATASEND.SEND_LINE;
                     }
                     if (numTries >= 5)
                     {
@@ -700,6 +700,11 @@ namespace FenbeRel
                     TXState = DATASEND.ERROR;
                     break;
             }
+        }
+
+        private void tmrTimeout_Tick(object sender, EventArgs e)
+        {
+            TimerExpiredFlag = true;
         }
 
         private void Refresh_Timer_Tick(object sender, EventArgs e)
