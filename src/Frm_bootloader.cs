@@ -77,7 +77,7 @@ namespace FenbeRel
         private int numTries;
         /// <summary>
         /// Lines left to send. START_FILE sets it from the line count after the header, and
-        /// SEND_LINE lowers it on every send, resends included.
+        /// SEND_LINE lowers it on a line's first send, not on a resend.
         /// </summary>
         private int LineCount;
         int TotalLineCount;
@@ -537,9 +537,12 @@ namespace FenbeRel
                         sp.Write(sData);
                     }
 
-                    // Progress is Maximum minus lines left. With 100 lines and 3 sends, the bar
-                    // shows 3 and the label 97. A resend also counts down.
-                    LineCount = LineCount - 1;
+                    // Progress is Maximum minus lines left. With 100 lines and 3 lines sent, the
+                    // bar shows 3 and the label 97. A resend (numTries above 0) does not count down.
+                    if (numTries == 0)
+                    {
+                        LineCount = LineCount - 1;
+                    }
                     lbl_LineCount.Text = LineCount.ToString();
                     Bar_LinesLeft.Value = Bar_LinesLeft.Maximum - LineCount;
                     Bar_LinesLeft.Update();
