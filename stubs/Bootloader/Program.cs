@@ -77,6 +77,7 @@ namespace Bootloader
                     }
                     if (!ChecksumGood(s))
                     {
+                        Console.WriteLine("Bad checksum: " + s);
                         port.Write("-");
                     }
                     else
