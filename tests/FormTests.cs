@@ -226,13 +226,14 @@ namespace FenbeRel.Tests
         {
             string other = Path.Combine(dir, "other.hex");
             File.WriteAllLines(other, new[] { R1 });
+            string good = Hex(R1);
             ShowForm();
-            chosenFile = Hex(R1);
+            chosenFile = good;
             Click("btn_BrowseApp");
-            Assert.Equal(chosenFile, Find<TextBox>("txt_FileName").Text);
+            Assert.Equal(good, Find<TextBox>("txt_FileName").Text);
             chosenFile = other;
             Click("btn_BrowseApp");
-            Assert.Equal(Hex(R1), Find<TextBox>("txt_FileName").Text);
+            Assert.Equal(good, Find<TextBox>("txt_FileName").Text);
             Assert.Equal(ERROR + "File not a software file for SysaRen Uploader ", dialogs.Last());
         }
 

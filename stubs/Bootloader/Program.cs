@@ -19,7 +19,8 @@ namespace Bootloader
 
         static int Main(string[] args)
         {
-            SerialPort port = new SerialPort(args[1]);
+            // Reads time out so that the serving thread does not hold up the exit in a blocked read.
+            SerialPort port = new SerialPort(args[1]) { ReadTimeout = 200 };
             port.Open();
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(SERIALCOMM))
             {
@@ -41,7 +42,14 @@ namespace Bootloader
             int records = 0, dataBytes = 0;
             while (true)
             {
-                input.Append((char)port.ReadChar());
+                try
+                {
+                    input.Append((char)port.ReadChar());
+                }
+                catch (TimeoutException)
+                {
+                    continue;
+                }
                 string s = input.ToString();
                 if (s == "@@@" || s == "###")
                 {
@@ -67,10 +75,7 @@ namespace Bootloader
                 {
                     // A record comes with no line ending: ':', LL, AAAA, TT, LL data bytes, CC.
                     int length;
-                    if (!int.TryParse(s.Substring(1, 2), System.Globalization.NumberStyles.HexNumber, null, out length))
-                    {
-                        length = 0;
-                    }
+                    int.TryParse(s.Substring(1, 2), System.Globalization.NumberStyles.HexNumber, null, out length);
                     if (s.Length < 11 + 2 * length)
                     {
                         continue;
