@@ -40,6 +40,9 @@ namespace FenbeRel.Tests
         static FormTests()
         {
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "registry-" + Guid.NewGuid().ToString("N")));
+            // A bare Xvfb refuses connections for a moment after its last client leaves (as the
+            // program that the start test runs does), so the run holds one connection throughout.
+            new Control().Dispose();
         }
 
         public FormTests()
