@@ -71,7 +71,8 @@ namespace FenbeRel
         private DATASEND TXState;
         private BOOTFLAG BootloadFlag;
         /// <summary>
-        /// Holds one line of the file; its length is the 250-char limit checked in START_FILE.
+        /// Holds one line of the file; its length is the 250-char limit checked in START_FILE and
+        /// WAIT_LINE.
         /// </summary>
         char[] tsm_chararray = new char[250];
         private int numTries;
@@ -305,6 +306,14 @@ namespace FenbeRel
                 }
                 catch (Exception e)
                 {
+                    // The next upload starts over from INIT, with the file closed and no timeout pending.
+                    TXState = DATASEND.INIT;
+                    BootloadFlag = BOOTFLAG.NONE;
+                    tmrTimeout.Stop();
+                    if (StreamAppFile != null)
+                    {
+                        StreamAppFile.Close();
+                    }
                     Console.WriteLine("Error open port, org message: " + e.Message);
                     MessageBox.Show("Error open com port.", "Software Uploader Tool Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     openForm();
@@ -507,9 +516,15 @@ namespace FenbeRel
                     // The reopened reader starts at the header again, so this read throws it away.
                     LineString = StreamAppFile.ReadLine();  //skip over 1st line of hex file
                     LineString = StreamAppFile.ReadLine();
-                    while (LineString.Length == 0)
+                    while (LineString != null && LineString.Length == 0)
                     {
                         LineString = StreamAppFile.ReadLine();  //load first meaningful line
+                    }
+                    // A file with no record after the header has nothing to send.
+                    if (LineString == null)
+                    {
+                        TXState = DATASEND.ERROR;
+                        break;
                     }
 
                     // The 250-char buffer bounds each line. A 251-char first line is refused
@@ -567,9 +582,20 @@ namespace FenbeRel
                             if (!StreamAppFile.EndOfStream)
                             {
                                 LineString = StreamAppFile.ReadLine(); //Read new line
-                                while (LineString.Length == 0)
+                                while (LineString != null && LineString.Length == 0)
                                 {
                                     LineString = StreamAppFile.ReadLine();  //forcibly load first meaningful line
+                                }
+                                // Only blank lines were left, so the file is done.
+                                if (LineString == null)
+                                {
+                                    TXState = DATASEND.FINISH;
+                                    break;
+                                }
+                                if (LineString.Length > tsm_chararray.Length)
+                                {
+                                    TXState = DATASEND.ERROR;
+                                    break;
                                 }
                                 //Convert line to an array of chars                            
                                 LineString.CopyTo(0, tsm_chararray, 0, LineString.Length);

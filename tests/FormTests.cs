@@ -283,6 +283,7 @@ namespace FenbeRel.Tests
         [Fact]
         public void Upload_SendsEveryRecordToTheStandIn()
         {
+            // firmware.hex ends with a blank line, as an editor may leave it.
             List<string> device = Device();
             Registry.SetValue(SETTINGS, "FileName", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "firmware.hex"));
             ShowForm();
@@ -322,6 +323,23 @@ namespace FenbeRel.Tests
             Find<TextBox>("txt_FileName").Text = Hex(R1);
             Click("btn_Download");
             Assert.Equal(new[] { ERROR + "No available Software Uploader is found!", ERROR + "File Not Found.", ERROR + "Error open com port." }, dialogs);
+        }
+
+        [Fact]
+        public void Unplugging_EndsTheUpload_AndTheNextOneStartsOver()
+        {
+            // Ending socat unplugs the cable, so the form's next use of the port fails.
+            List<string> far = Bootloader(r => { Process.Start("kill", processes[0].Id.ToString()).WaitForExit(); return null; });
+            Registry.SetValue(SETTINGS, "FileName", Hex(R1, R2));
+            ShowForm();
+            Click("btn_Download");
+            Assert.Equal(ERROR + "Error open com port.", dialogs.Single());
+            Until(() => !File.Exists(Path.Combine(dir, "device")));
+            far = Bootloader(r => "~");
+            Click("btn_Download");
+            Assert.Equal("COMPLETE: File download completed.", dialogs.Last());
+            Until(() => { lock (far) return far.Count == 5; });
+            Assert.Equal(new[] { "$\n", "@&$\n", R1, R2, "@@@" }, far);
         }
 
         [Fact]
