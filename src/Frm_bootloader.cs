@@ -116,6 +116,7 @@ namespace FenbeRel
                         Combo_ComPorts.Items.Add(Rkey.GetValue(S));
                     }
                 }
+                Rkey.Close();
             }
             if (Combo_ComPorts.Items.Count > 0)
             {
@@ -257,7 +258,7 @@ namespace FenbeRel
             if (Openfiledialog.ShowDialog() == DialogResult.OK)
             {
                 StreamReader checkfileId = new StreamReader(Openfiledialog.FileName);
-                if (checkfileId.ReadLine().Equals("Combined Uploader Hexfile FW"))
+                if ("Combined Uploader Hexfile FW".Equals(checkfileId.ReadLine()))
                 {
                     txt_FileName.Text = Openfiledialog.FileName;
                 }
@@ -346,9 +347,9 @@ namespace FenbeRel
             try
             {
                 StreamReader checkfileId = new StreamReader(txt_FileName.Text);
-                // The first line must equal this text exactly and is never sent. An empty file
-                // makes ReadLine return null, so Equals throws and the last catch only logs it.
-                if (checkfileId.ReadLine().Equals("Combined Uploader Hexfile FW"))
+                // The first line must equal this text exactly and is never sent. An empty file has
+                // no first line, so it is refused.
+                if ("Combined Uploader Hexfile FW".Equals(checkfileId.ReadLine()))
                 {
                     try
                     {
