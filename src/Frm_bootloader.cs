@@ -137,10 +137,7 @@ namespace FenbeRel
             {
                 // Wrapped in try because any failure here should only leave the version out of the
                 // title.
-                Assembly assemb = Assembly.GetEntryAssembly();
-                AssemblyName an = assemb.GetName();
-                System.Version ver = an.Version;
-                this.Text += "    Ver: " + ver.ToString();
+                this.Text += "    Ver: " + Assembly.GetEntryAssembly().GetName().Version.ToString();
             }
             catch (System.Exception ex)
             {
@@ -392,7 +389,6 @@ namespace FenbeRel
             // '0' stands for "nothing received this pass", so no protocol character may be '0' or
             // it would match without any byte arriving.
             char ch = '0';
-            string sData = "";
 
 
             switch (TXState)
@@ -549,8 +545,7 @@ namespace FenbeRel
                     // ending is sent.
                     for (int i = 0; i < LineString.Length; i++)
                     {
-                        sData = tsm_chararray[i].ToString();
-                        sp.Write(sData);
+                        sp.Write(tsm_chararray[i].ToString());
                     }
 
                     // Progress is Maximum minus lines left. With 100 lines and 3 lines sent, the
